@@ -30,14 +30,10 @@ namespace PluginManager
         private string GetPluginLocation()
         {
             string sender = Assembly.GetExecutingAssembly().CodeBase; //Take it  from the EXE dll folder
-            //  Cut off the 'file://' at the front
-            sender = sender.Substring(8);
-            //  Remove the DLL's name
-            sender = sender.Substring(0, sender.LastIndexOf('/'));
-            //  Replace the unix slashes with windows ones!
-            sender = sender.Replace('/', '\\');
+            //  Turn the 'file://' URI into a local path and remove the DLL's name
+            sender = Path.GetDirectoryName(new Uri(sender).LocalPath);
             //  Return the plugins folder path
-            return sender + '\\' + @"Plugins";
+            return Path.Combine(sender, @"Plugins");
         }
 
         /// <summary>
