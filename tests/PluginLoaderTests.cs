@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using FieldCommon;
-using PluginManager;
 using Xunit;
 
 namespace PluginManager.Tests
