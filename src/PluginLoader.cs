@@ -95,11 +95,10 @@ namespace PluginManager
                     // overwritten, so only the last DLL with load failures is kept.
                     System.IO.File.WriteAllText("PluginLoader.log", sb.ToString());
                 }
-                catch (BadImageFormatException iex)
+                catch (BadImageFormatException)
                 {
                     // Ignore Native DLLs
                     // Dll must be wrong format assembly.
-                    string s = iex.Message;
                 }
                 catch (Exception ex)
                 {
