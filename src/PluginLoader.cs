@@ -29,11 +29,11 @@ namespace PluginManager
         /// <returns></returns>
         private string GetPluginLocation()
         {
-            string sender = Assembly.GetExecutingAssembly().CodeBase; //Take it  from the EXE dll folder
+            string path = Assembly.GetExecutingAssembly().CodeBase; //Take it  from the EXE dll folder
             //  Turn the 'file://' URI into a local path and remove the DLL's name
-            sender = Path.GetDirectoryName(new Uri(sender).LocalPath);
+            path = Path.GetDirectoryName(new Uri(path).LocalPath);
             //  Return the plugins folder path
-            return Path.Combine(sender, @"Plugins");
+            return Path.Combine(path, @"Plugins");
         }
 
         /// <summary>
